@@ -298,6 +298,7 @@ public class GameTests
     public void RestartingBuildsANewTowerOfTheSameLevel()
     {
         Start(5);
+        Example.Do("drag 0");
         Until(() => controller.jumpAnim.isPlaying);
         var old = gm.objects.ToList();
         Die();
