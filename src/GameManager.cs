@@ -150,7 +150,7 @@ public class GameManager : MonoBehaviour
         BallController.instance.reset();
         // Camera placement is hard-coded and must match the start view that CameraController's
         // offset was taken from.
-        Camera.main.transform.position = new Vector3(0, 4, -10);
+        Camera.main.transform.localPosition = new Vector3(0, 4, -10);
         foreach (GameObject go in objects)
         {
             Destroy(go);

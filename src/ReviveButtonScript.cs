@@ -8,6 +8,7 @@ using TMPro;
 public class ReviveButtonScript : MonoBehaviour
 {
     public GameObject text;
+    Sequence seq;
     void OnEnable()
     {
         int time = 5;
@@ -27,7 +28,7 @@ public class ReviveButtonScript : MonoBehaviour
         // Six one-second pulses each lower the count, so it reaches 0 just before the shrink-out.
         pulse.SetLoops(6);
 
-        Sequence seq = DOTween.Sequence();
+        seq = DOTween.Sequence();
         seq.Append(pulse);
         seq.Append(transform.DOScale(0, 0.5f));
         seq.AppendCallback(() =>
@@ -39,8 +40,6 @@ public class ReviveButtonScript : MonoBehaviour
     void OnDisable()
     {
         gameObject.SetActive(false);
-        // Clearing all DOTween tweens here also stops every other running tween in the game, not
-        // just this button's.
-        DOTween.Clear();
+        seq.Kill();
     }
 }

@@ -118,8 +118,6 @@ public static class DOTween
 
     public static Sequence Sequence() => Add(new Sequence { parts = new List<Tween>() });
 
-    public static void Clear() => playing.Clear();
-
     internal static T Add<T>(T tween) where T : Tween
     {
         if (!runner)

@@ -450,7 +450,7 @@ public static class Host
         destroying.Clear();
         touching.Clear();
         loaded = Input.held = Input.wasHeld = Application.hasQuit = false;
-        DG.Tweening.DOTween.Clear();
+        DG.Tweening.DOTween.playing.Clear();
     }
 
     /// <summary>

@@ -264,6 +264,8 @@ public class GameTests
         {
             passed.SetActive(false);
         }
+        var mover = gm.objects.Select(o => o.GetComponent<MovingObject>()).First(m => m != null);
+        mover.gameObject.SetActive(true);
         Die();
         float y = ball.position.y, camera = Camera.main.transform.localPosition.y;
         Example.Do("tap revive");
@@ -275,8 +277,13 @@ public class GameTests
         Assert.Equal(gm.objects[4].transform.position.y + 3, revive.transform.position.y, 3);
         Assert.Equal(y + 3, ball.position.y, 3);
         Assert.Equal(camera + 3, Camera.main.transform.localPosition.y, 3);
+        var part = mover.movingParts[0].transform;
+        float angle = part.localEulerAngles.y;
         Over(revive, 180);
         Until(() => !revive.activeSelf);
+        float later = part.localEulerAngles.y;
+        Wait(0.1f);
+        Assert.True(later != angle || later != part.localEulerAngles.y);
         Assert.Equal("5", gm.currentLevel.text);
         Assert.Equal("0", gm.scoreText.text);
     }
@@ -339,6 +346,7 @@ public class GameTests
 
         Assert.Contains("progression Complete Level 1", output.ToString());
         Assert.Equal("3", gm.nextLevel.text);
+        Assert.Equal(new Vector3(0, 4, -10), Camera.main.transform.localPosition);
         Assert.Equal(2, PlayerPrefs.GetInt("levelv2", 0));
         Assert.Equal("1", gm.scoreText.text);
         Assert.Equal("Best: 1", gm.bestText.text);
