@@ -13,7 +13,7 @@ public static class Example
     /// <summary>
     /// The application identifier, as one build's player settings would set it.
     /// </summary>
-    public const string Identifier = "com.example.tower";
+    const string Identifier = "com.example.tower";
 
     static Dictionary<string, (GameObject button, Action press)> buttons;
 
