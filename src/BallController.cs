@@ -88,7 +88,7 @@ public class BallController : MonoBehaviour
             stackCount = 0;
             for (int j = 0; j < other.transform.parent.childCount; j++)
             {
-                other.transform.parent.GetChild(j).GetComponent<MeshRenderer>().material.color = GetComponent<MeshRenderer>().material.color;
+                other.transform.parent.GetChild(j).GetComponent<MeshRenderer>().material.color = mat.color;
                 if (other.transform.parent.GetChild(j).tag == "scoreTrigger")
                 {
                     // Score triggers are detached first so the smash scale and deactivation below
