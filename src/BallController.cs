@@ -19,7 +19,7 @@ public class BallController : MonoBehaviour
     /// Starts above the 0.5 s debounce so the very first collision is not ignored.
     /// </summary>
     float hitCounter = 5f;
-    int indexer;
+    int floorsScored;
 
     public Animation jumpAnim;
     public List<SplashyAnim> splashyAnims;
@@ -31,7 +31,7 @@ public class BallController : MonoBehaviour
 
     public bool active = true;
     int splashyAnimIndex;
-    ParticleSystem temp;
+    ParticleSystem splashyParticle;
 
     void Start()
     {
@@ -145,7 +145,7 @@ public class BallController : MonoBehaviour
                 // stack 0, the next with 1.
                 GameManager.instance.increaseScore(stackCount);
                 stackCount += 1;
-                indexer++;
+                floorsScored++;
             }
             other.gameObject.SetActive(false);
             // Hiding the parent removes the whole passed floor; a trigger already detached by a
@@ -196,11 +196,11 @@ public class BallController : MonoBehaviour
         {
             splashyAnims[index].Play(randomPos, mat.color, part);
         }
-        temp = splashyParticles[splashyAnimIndex % splashyParticles.Count];
-        var main = temp.main;
+        splashyParticle = splashyParticles[splashyAnimIndex % splashyParticles.Count];
+        var main = splashyParticle.main;
         main.startColor = mat.color;
-        temp.transform.position = transform.position;
-        temp.Play();
+        splashyParticle.transform.position = transform.position;
+        splashyParticle.Play();
         splashyAnimIndex++;
     }
 

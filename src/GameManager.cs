@@ -371,9 +371,9 @@ public class GameManager : MonoBehaviour
         first.transform.position = new Vector3(0, 0, 0);
         objects.Add(first);
 
-        GameObject go2 = Instantiate(levelEndObj);
-        go2.transform.position = new Vector3(0, -240, 0);
-        objects.Add(go2);
+        GameObject levelEnd = Instantiate(levelEndObj);
+        levelEnd.transform.position = new Vector3(0, -240, 0);
+        objects.Add(levelEnd);
 
     }
 
