@@ -74,8 +74,7 @@ public class BallController : MonoBehaviour
             return;
         }
         hitCounter = 0;
-        var cp = other.contacts[0];
-        Vector3 pos = cp.point;
+        Vector3 pos = other.contacts[0].point;
         // Snaps the ball to half a unit above the contact point so it never starts the bounce sunk
         // into the platform.
         transform.localPosition = new Vector3(initpos.x, pos.y + 0.5f, initpos.z);
@@ -99,7 +98,7 @@ public class BallController : MonoBehaviour
 
             Sequence seq = DOTween.Sequence();
             seq.AppendInterval(0.2f);
-            seq.Append(other.transform.parent.transform.DOScale(0, 0.4f).SetEase(Ease.InOutSine));
+            seq.Append(other.transform.parent.DOScale(0, 0.4f).SetEase(Ease.InOutSine));
             seq.AppendCallback(() =>
             {
                 other.transform.parent.gameObject.SetActive(false);
@@ -137,7 +136,7 @@ public class BallController : MonoBehaviour
         {
             return;
         }
-        if ((other.gameObject.tag == "scoreTrigger" || other.gameObject.tag == "justTrigger"))
+        if (other.gameObject.tag == "scoreTrigger" || other.gameObject.tag == "justTrigger")
         {
             if (other.gameObject.tag == "scoreTrigger")
             {
